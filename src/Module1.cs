@@ -43,13 +43,14 @@ namespace RectPlacement
 
         /// <summary>
         /// The begin and end pointers of the app-domain exit list are stored encoded.
-        /// __exit_list_size_app_domain counts 4-byte entries.
+        /// __exit_list_size_app_domain counts 4-byte entries. The entries are delegate*&lt;void&gt;
+        /// values; the lists are typed void** because Mono cannot compile a pointer to one.
         /// </summary>
         [FixedAddressValueType]
-        internal static unsafe delegate*<void>* __onexitbegin_app_domain;
+        internal static unsafe void** __onexitbegin_app_domain;
 
         [FixedAddressValueType]
-        internal static unsafe delegate*<void>* __onexitend_app_domain;
+        internal static unsafe void** __onexitend_app_domain;
 
         /// <summary>
         /// Holds a GCHandle value as a native pointer; null means no handle is stored.
@@ -82,72 +83,72 @@ namespace RectPlacement
         [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
         public static extern unsafe void* EncodePointer(void* Ptr);
 
-        [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+        [DllImport("MSVCR100.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void ut(_Container_base0* p0);
 
-        [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+        [DllImport("MSVCR100.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe exception* uu(exception* p0, exception* p1);
 
-        [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* @new(uint p0);
 
-        [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void uv(sbyte* p0);
 
-        [DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("MSVCR100.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
 
-        [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void __CxxUnregisterExceptionObject(void* p0, int p1);
 
-        [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int __CxxQueryExceptionSize();
 
-        [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int __CxxDetectRethrow(void* p0);
 
-        [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int __CxxRegisterExceptionObject(void* p0, void* p1);
 
-        [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
 
-        [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void __ExceptionPtrCopy(void* p0, void* p1);
 
-        [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void delete(void* p0);
 
-        [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+        [DllImport("MSVCR100.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void uw(exception* p0);
 
-        [DllImport("", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+        [DllImport("MSVCR100.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe exception* uu(exception* p0, sbyte** p1);
@@ -156,7 +157,7 @@ namespace RectPlacement
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* _getFiberPtrId();
 
-        [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern void _amsg_exit(int p0);
@@ -165,22 +166,22 @@ namespace RectPlacement
         [SuppressUnmanagedCodeSecurity]
         internal static extern void __security_init_cookie();
 
-        [DllImport("", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern void Sleep(uint p0);
 
-        [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern void _cexit();
 
-        [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 
-        [DllImport("", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern void terminate();
@@ -2380,7 +2381,7 @@ namespace RectPlacement
         }
 
         [SecurityCritical]
-        internal static unsafe int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, delegate*<void>** __ponexitend_e, delegate*<void>** __ponexitbegin_e)
+        internal static unsafe int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, void*** __ponexitend_e, void*** __ponexitbegin_e)
         {
             delegate*<void> registered = null;
             // A null function is refused before the lock is touched.
@@ -2399,8 +2400,8 @@ namespace RectPlacement
                         // Both list pointers are kept encoded and must be decoded before any
                         // arithmetic. They are re-encoded only after the new entry has been
                         // written.
-                        delegate*<void>* begin = (delegate*<void>*)DecodePointer((void*)*__ponexitbegin_e);
-                        delegate*<void>* end = (delegate*<void>*)DecodePointer((void*)*__ponexitend_e);
+                        void** begin = (void**)DecodePointer((void*)*__ponexitbegin_e);
+                        void** end = (void**)DecodePointer((void*)*__ponexitend_e);
                         int usedBytes = (int)((byte*)end - (byte*)begin);
                         // The list is full once the entries in use reach *__pexit_list_size. Each
                         // entry is a 4-byte pointer, hence the shift by 2. With 32 slots the test
@@ -2429,8 +2430,8 @@ namespace RectPlacement
                                 // end is rebuilt from the saved byte offset because ReAllocHGlobal
                                 // may move the block, which would leave the old begin and end
                                 // pointing at released memory.
-                                end = (delegate*<void>*)((byte*)grown.ToPointer() + usedBytes);
-                                begin = (delegate*<void>*)grown.ToPointer();
+                                end = (void**)((byte*)grown.ToPointer() + usedBytes);
+                                begin = (void**)grown.ToPointer();
                                 // The entry count grows by min(old size, 512), which stays in step
                                 // with the byte increase above since each entry is 4 bytes.
                                 uint oldSize = *__pexit_list_size;
@@ -2452,19 +2453,19 @@ namespace RectPlacement
                                 // tried. An OutOfMemoryException from this attempt reaches the
                                 // outer handler, and the function returns -1.
                                 IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)*__pexit_list_size * 4 + 8));
-                                end = (delegate*<void>*)((byte*)grown.ToPointer() + ((byte*)end - (byte*)begin));
-                                begin = (delegate*<void>*)grown.ToPointer();
+                                end = (void**)((byte*)grown.ToPointer() + ((byte*)end - (byte*)begin));
+                                begin = (void**)grown.ToPointer();
                                 *__pexit_list_size = *__pexit_list_size + 4;
                             }
                         }
 
-                        *end = func;
-                        end = (delegate*<void>*)((byte*)end + 4);
+                        *end = (void*)func;
+                        end = (void**)((byte*)end + 4);
                         // registered is set only once the entry is stored. An OutOfMemoryException
                         // caught below leaves it null, so the caller gets -1.
                         registered = func;
-                        *__ponexitbegin_e = (delegate*<void>*)EncodePointer(begin);
-                        *__ponexitend_e = (delegate*<void>*)EncodePointer(end);
+                        *__ponexitbegin_e = (void**)EncodePointer(begin);
+                        *__ponexitend_e = (void**)EncodePointer(end);
                     }
                     catch (OutOfMemoryException)
                     {
@@ -2497,7 +2498,7 @@ namespace RectPlacement
                 // 128 bytes is 32 entries of 4 bytes, matching the size of 32 stored below. begin
                 // equal to end marks the list as empty.
                 IntPtr block = Marshal.AllocHGlobal(128);
-                fx = (delegate*<void>*)EncodePointer(block.ToPointer());
+                fx = (void**)EncodePointer(block.ToPointer());
                 fy = fx;
                 fw = 32u;
                 result = 1;
@@ -2515,7 +2516,7 @@ namespace RectPlacement
             if (InitializeLock())
             {
                 IntPtr block = Marshal.AllocHGlobal(128);
-                __onexitbegin_app_domain = (delegate*<void>*)EncodePointer(block.ToPointer());
+                __onexitbegin_app_domain = (void**)EncodePointer(block.ToPointer());
                 __onexitend_app_domain = __onexitbegin_app_domain;
                 __exit_list_size_app_domain = 32u;
             }
