@@ -5,6 +5,8 @@ using std;
 // Places rects on as few textures as it can: Example.exe maxW maxH WxH [WxH ...]
 internal static unsafe class Program
 {
+    private static RectPlacer* placer;
+
     private static int Main(string[] args)
     {
         if (args.Length < 3)
@@ -32,7 +34,7 @@ internal static unsafe class Program
             }
         }
 
-        RectPlacer* placer = (RectPlacer*)Module1.@new(40);
+        placer = (RectPlacer*)Module1.@new(40);
         _Container_base1* textures = Module1.InitPlacementVector((_Container_base1*)placer);
         Module1.InitSubRectVector((_Vector_base40*)((byte*)placer + 16));
         Module1.SetMaxSize(placer, maxW, maxH);
@@ -79,9 +81,23 @@ internal static unsafe class Program
             Console.WriteLine("texture {0}: {1}x{2}, {3} rects", t, *(int*)((byte*)sheet + 8), *(int*)((byte*)sheet + 12), Module1.GetRectCount(placer, t));
         }
 
-        Module1.DeleteRectPlacer(placer, 1u);
         Module1.delete(rects);
+
+        // The textures are freed by the app-domain exit list when the process ends.
+        fixed (uint* size = &Module1.__exit_list_size_app_domain)
+        fixed (void*** end = &Module1.__onexitend_app_domain)
+        fixed (void*** begin = &Module1.__onexitbegin_app_domain)
+        {
+            Module1._atexit_helper(&FreeTextures, size, end, begin);
+        }
+
         return 0;
+    }
+
+    private static void FreeTextures()
+    {
+        Console.WriteLine("at exit: freeing {0} textures", Module1.GetTextureCount(placer));
+        Module1.DeleteRectPlacer(placer, 1u);
     }
 
     private static RectPlacer.TSubRect* At(RectPlacer.TSubRect* rects, int index)
