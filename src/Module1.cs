@@ -2452,6 +2452,8 @@ namespace RectPlacement
                                 // If the larger reallocation runs out of memory, a smaller one is
                                 // tried. An OutOfMemoryException from this attempt reaches the
                                 // outer handler, and the function returns -1.
+                                // The block gains 16 bytes, room for the four entries the count
+                                // grows by.
                                 IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)*__pexit_list_size * 4 + 16));
                                 end = (void**)((byte*)grown.ToPointer() + ((byte*)end - (byte*)begin));
                                 begin = (void**)grown.ToPointer();
