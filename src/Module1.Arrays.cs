@@ -194,7 +194,7 @@ namespace RectPlacement
 
         /// <summary>
         /// Destroys a texture set: its sub-rect storage is freed, and each placement goes through
-        /// gr before the placement block is freed.
+        /// DestroyPlacement before the placement block is freed.
         /// </summary>
         internal static unsafe void rx(RectPlacer* self)
         {

@@ -27,7 +27,7 @@ namespace RectPlacement
         /// the result is false and nothing changes.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool gy(CRectPlacement* self, CRectPlacement.TRect* pRect)
+        internal static unsafe bool AddAtEmptySpot(CRectPlacement* self, CRectPlacement.TRect* pRect)
         {
             _Vector_base12* rects = (_Vector_base12*)((byte*)self + 24);
             _Vector_base2* positions = (_Vector_base2*)((byte*)self + 40);
@@ -72,7 +72,7 @@ namespace RectPlacement
         /// <summary>
         /// Empties the rect vector: end goes back to begin and the storage is kept.
         /// </summary>
-        internal static unsafe void hs(_Vector_base12* self)
+        internal static unsafe void ClearRects(_Vector_base12* self)
         {
             *(int*)((byte*)self + 4) = *(int*)self;
         }
@@ -80,7 +80,7 @@ namespace RectPlacement
         /// <summary>
         /// Empties the position vector: end goes back to begin and the storage is kept.
         /// </summary>
-        internal static unsafe void ia(_Vector_base2* self)
+        internal static unsafe void ClearPositions(_Vector_base2* self)
         {
             *(int*)((byte*)self + 4) = *(int*)self;
         }
@@ -89,7 +89,7 @@ namespace RectPlacement
         /// Destroys a sheet: its rect and position storage is freed and both vectors read as empty.
         /// The 64-byte block itself stays with the caller.
         /// </summary>
-        internal static unsafe void gr(CRectPlacement* self)
+        internal static unsafe void DestroyPlacement(CRectPlacement* self)
         {
             TidyRects((_Vector_base12*)((byte*)self + 24));
             TidyPositions((_Vector_base2*)((byte*)self + 40));

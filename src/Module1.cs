@@ -381,13 +381,13 @@ namespace RectPlacement
         /// </summary>
         internal static unsafe void ResetPlacement(CRectPlacement* self)
         {
-            ia((_Vector_base2*)((byte*)self + 40));
-            hs((_Vector_base12*)((byte*)self + 24));
+            ClearPositions((_Vector_base2*)((byte*)self + 40));
+            ClearRects((_Vector_base12*)((byte*)self + 24));
             *(int*)((byte*)self + 8) = 0;
         }
 
         /// <summary>
-        /// Grows the sheet by doubling until gy accepts pRect or both sides have reached maxW and
+        /// Doubles the sheet until AddAtEmptySpot takes pRect or both sides reach maxW and
         /// maxH. A width of 0 or less returns true at once with no change; the height is not
         /// checked. On failure the sheet goes back to its size at entry; on success the grown size
         /// is kept.
@@ -403,7 +403,7 @@ namespace RectPlacement
             // Saved so that a failed call leaves the sheet size as it was on entry.
             int originalWidth = *(int*)((byte*)self + 8);
             int originalHeight = *(int*)((byte*)self + 12);
-            while (!gy(self, pRect))
+            while (!AddAtEmptySpot(self, pRect))
             {
                 // Each round first doubles the shorter side. On a square sheet the width is
                 // doubled when pRect is at least as wide as tall, otherwise the height. Example: a
@@ -432,7 +432,7 @@ namespace RectPlacement
                     *(int*)((byte*)self + 12) = oldHeight << 1;
                 }
 
-                if (gy(self, pRect))
+                if (AddAtEmptySpot(self, pRect))
                 {
                     return true;
                 }
@@ -459,7 +459,7 @@ namespace RectPlacement
 
                 // Tried only when the swap changed the size. If the other side was already at its
                 // limit there is nothing new to try.
-                if ((oldWidth != *(int*)((byte*)self + 8) || oldHeight != *(int*)((byte*)self + 12)) && gy(self, pRect))
+                if ((oldWidth != *(int*)((byte*)self + 8) || oldHeight != *(int*)((byte*)self + 12)) && AddAtEmptySpot(self, pRect))
                 {
                     return true;
                 }
@@ -479,7 +479,7 @@ namespace RectPlacement
                 }
             }
 
-            // Reached only after gy accepts pRect in the loop condition.
+            // Reached only after AddAtEmptySpot accepts pRect in the loop condition.
             return true;
         }
 
@@ -1066,7 +1066,7 @@ namespace RectPlacement
             {
                 do
                 {
-                    gr(current);
+                    DestroyPlacement(current);
                     current = (CRectPlacement*)((byte*)current + 64);
                 }
                 while (current != _Last);
@@ -1359,7 +1359,7 @@ namespace RectPlacement
             {
                 do
                 {
-                    gr(current);
+                    DestroyPlacement(current);
                     current = (CRectPlacement*)((byte*)current + 64);
                 }
                 while (current != _Last);
@@ -1482,7 +1482,7 @@ namespace RectPlacement
             {
                 do
                 {
-                    gr(_First);
+                    DestroyPlacement(_First);
                     _First = (CRectPlacement*)((byte*)_First + 64);
                 }
                 while (_First != _Last);
@@ -1526,10 +1526,10 @@ namespace RectPlacement
                 int rightEnd = *(int*)((byte*)_Right + 4);
                 int rightBegin = *(int*)_Right;
                 int count = (rightEnd - rightBegin) / 24;
-                // An empty _Right is handled by hs rather than by a copy.
+                // An empty _Right is handled by ClearRects rather than by a copy.
                 if (count == 0)
                 {
-                    hs(self);
+                    ClearRects(self);
                 }
                 else
                 {
@@ -1584,7 +1584,7 @@ namespace RectPlacement
                 int count = rightEnd - rightBegin >> 3;
                 if (count == 0)
                 {
-                    ia(self);
+                    ClearPositions(self);
                 }
                 else
                 {
@@ -1665,7 +1665,7 @@ namespace RectPlacement
 
         internal static unsafe void DestroyPlacement(allocator12* _Alval, CRectPlacement* _Pdest)
         {
-            gr(_Pdest);
+            DestroyPlacement(_Pdest);
         }
 
         internal static unsafe RectPlacer.TSubRect* NullSubRect(RectPlacer.TSubRect* value)
@@ -1711,7 +1711,7 @@ namespace RectPlacement
 
         internal static unsafe void DestroyPlacementAt(allocator12* self, CRectPlacement* _Ptr)
         {
-            gr(_Ptr);
+            DestroyPlacement(_Ptr);
         }
 
         internal static unsafe void DestroySubRectAt(allocator2* self, RectPlacer.TSubRect* _Ptr)
@@ -1767,7 +1767,7 @@ namespace RectPlacement
 
         internal static unsafe void DestructPlacement(CRectPlacement* _Ptr)
         {
-            gr(_Ptr);
+            DestroyPlacement(_Ptr);
         }
 
         internal static unsafe void DestructSubRect(RectPlacer.TSubRect* _Ptr)
@@ -1775,12 +1775,12 @@ namespace RectPlacement
         }
 
         /// <summary>
-        /// Bit 0 of flags decides whether the storage is also released after gr. The pointer is
-        /// returned either way.
+        /// Bit 0 of flags decides whether the storage is also freed after DestroyPlacement. The
+        /// pointer is returned either way.
         /// </summary>
         internal static unsafe void* DeletePlacement(CRectPlacement* self, uint flags)
         {
-            gr(self);
+            DestroyPlacement(self);
             if ((flags & 1u) != 0u)
             {
                 delete((void*)self);
@@ -1860,7 +1860,7 @@ namespace RectPlacement
         }
 
         /// <summary>
-        /// Each 64-byte placement goes through gr, from begin to end, before the block is freed.
+        /// Each 64-byte placement goes through DestroyPlacement in order before the block is freed.
         /// The rect, position and sub-rect vectors skip this step, and their element destroy
         /// helpers here are empty.
         /// </summary>
@@ -1875,7 +1875,7 @@ namespace RectPlacement
                 {
                     do
                     {
-                        gr(current);
+                        DestroyPlacement(current);
                         current = (CRectPlacement*)((byte*)current + 64);
                     }
                     while (current != last);
