@@ -6,22 +6,22 @@ namespace RectPlacement
 
     internal partial class Module1
     {
-        internal static unsafe CRectPlacement.TPos* nr(uint count, CRectPlacement.TPos* tag)
+        internal static unsafe CRectPlacement.TPos* NewPositions(uint count, CRectPlacement.TPos* tag)
         {
             return (CRectPlacement.TPos*)@new(count * 8u);
         }
 
-        internal static unsafe CRectPlacement.TRect* nw(uint count, CRectPlacement.TRect* tag)
+        internal static unsafe CRectPlacement.TRect* NewRects(uint count, CRectPlacement.TRect* tag)
         {
             return (CRectPlacement.TRect*)@new(count * 24u);
         }
 
-        internal static unsafe CRectPlacement* nx(uint count, CRectPlacement* tag)
+        internal static unsafe CRectPlacement* NewPlacements(uint count, CRectPlacement* tag)
         {
             return (CRectPlacement*)@new(count * 64u);
         }
 
-        internal static unsafe RectPlacer.TSubRect* ny(uint count, RectPlacer.TSubRect* tag)
+        internal static unsafe RectPlacer.TSubRect* NewSubRects(uint count, RectPlacer.TSubRect* tag)
         {
             return (RectPlacer.TSubRect*)@new(count * 40u);
         }
@@ -32,7 +32,7 @@ namespace RectPlacement
         /// result is false.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool of(_Vector_base12* self, uint n)
+        internal static unsafe bool AllocateRectStorage(_Vector_base12* self, uint n)
         {
             int block = n == 0u ? 0 : (int)AllocateRects((_Vectorbool_iterator_base6*)((byte*)self + 12), n);
             *(int*)self = block;
@@ -42,10 +42,10 @@ namespace RectPlacement
         }
 
         /// <summary>
-        /// Same as of, for 8-byte positions.
+        /// Same as AllocateRectStorage, for 8-byte positions.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool og(_Vector_base2* self, uint n)
+        internal static unsafe bool AllocatePosStorage(_Vector_base2* self, uint n)
         {
             int block = n == 0u ? 0 : (int)AllocatePositions((_Allocator_base2*)((byte*)self + 12), n);
             *(int*)self = block;
@@ -59,7 +59,7 @@ namespace RectPlacement
         /// copied to a block sized by GrowPlacementCapacity and the old ones destroyed with their
         /// block, so pointers into the array are stale afterwards.
         /// </summary>
-        internal static unsafe void ju(_Container_base1* self, uint n)
+        internal static unsafe void MakeRoomForPlacements(_Container_base1* self, uint n)
         {
             uint count = PlacementCount(self);
             if (PlacementCapacity(self) - count < n)
@@ -78,7 +78,7 @@ namespace RectPlacement
         /// Constructs at dest a copy of the sheet at src that owns its own rect and position
         /// storage.
         /// </summary>
-        internal static unsafe void ob(allocator12* _Alval, CRectPlacement* dest, CRectPlacement* src)
+        internal static unsafe void CopyConstructPlacement(allocator12* _Alval, CRectPlacement* dest, CRectPlacement* src)
         {
             InitRectVector((_Vector_base12*)((byte*)dest + 24));
             InitPosVector((_Vector_base2*)((byte*)dest + 40));
@@ -113,7 +113,7 @@ namespace RectPlacement
             return target;
         }
 
-        internal static unsafe void pa(CRectPlacement.TPos* _First, uint _Count, CRectPlacement.TPos* _Pval, _Allocator_base2* _Al, CRectPlacement.TPos* value, _Nonscalar_ptr_iterator_tag tag)
+        internal static unsafe void UninitializedFillPositions(CRectPlacement.TPos* _First, uint _Count, CRectPlacement.TPos* _Pval, _Allocator_base2* _Al, CRectPlacement.TPos* value, _Nonscalar_ptr_iterator_tag tag)
         {
             for (uint index = 0u; index < _Count; index++)
             {
@@ -121,58 +121,58 @@ namespace RectPlacement
             }
         }
 
-        internal static unsafe CRectPlacement.TPos* ps(CRectPlacement.TPos* _First, CRectPlacement.TPos* _Last, CRectPlacement.TPos* _Dest, _Allocator_base2* _Al, CRectPlacement.TPos* value, _Nonscalar_ptr_iterator_tag tag)
+        internal static unsafe CRectPlacement.TPos* UninitializedCopyPositions(CRectPlacement.TPos* _First, CRectPlacement.TPos* _Last, CRectPlacement.TPos* _Dest, _Allocator_base2* _Al, CRectPlacement.TPos* value, _Nonscalar_ptr_iterator_tag tag)
         {
             return (CRectPlacement.TPos*)CopyWords(_First, _Last, _Dest);
         }
 
-        internal static unsafe CRectPlacement.TRect* pw(CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, CRectPlacement.TRect* _Dest, _Vectorbool_iterator_base6* _Al, CRectPlacement.TRect* value, _Nonscalar_ptr_iterator_tag tag)
+        internal static unsafe CRectPlacement.TRect* UninitializedCopyRects(CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, CRectPlacement.TRect* _Dest, _Vectorbool_iterator_base6* _Al, CRectPlacement.TRect* value, _Nonscalar_ptr_iterator_tag tag)
         {
             return (CRectPlacement.TRect*)CopyWords(_First, _Last, _Dest);
         }
 
-        internal static unsafe CRectPlacement* pz(CRectPlacement* _First, CRectPlacement* _Last, CRectPlacement* _Dest, allocator12* _Al, CRectPlacement* value, _Nonscalar_ptr_iterator_tag tag)
+        internal static unsafe CRectPlacement* UninitializedCopyPlacements(CRectPlacement* _First, CRectPlacement* _Last, CRectPlacement* _Dest, allocator12* _Al, CRectPlacement* value, _Nonscalar_ptr_iterator_tag tag)
         {
             for (; _First != _Last; _First = (CRectPlacement*)((byte*)_First + 64))
             {
-                ob(_Al, _Dest, _First);
+                CopyConstructPlacement(_Al, _Dest, _First);
                 _Dest = (CRectPlacement*)((byte*)_Dest + 64);
             }
 
             return _Dest;
         }
 
-        internal static unsafe RectPlacer.TSubRect* qc(RectPlacer.TSubRect* _First, RectPlacer.TSubRect* _Last, RectPlacer.TSubRect* _Dest, allocator2* _Al, RectPlacer.TSubRect* value, _Nonscalar_ptr_iterator_tag tag)
+        internal static unsafe RectPlacer.TSubRect* UninitializedCopySubRects(RectPlacer.TSubRect* _First, RectPlacer.TSubRect* _Last, RectPlacer.TSubRect* _Dest, allocator2* _Al, RectPlacer.TSubRect* value, _Nonscalar_ptr_iterator_tag tag)
         {
             return (RectPlacer.TSubRect*)CopyWords(_First, _Last, _Dest);
         }
 
-        internal static unsafe CRectPlacement.TRect* qy(_Node _First, _Node _Last, CRectPlacement.TRect* _Dest, _Vectorbool_iterator_base6* _Al, _Nonscalar_ptr_iterator_tag tag)
+        internal static unsafe CRectPlacement.TRect* UninitializedCopyRectRange(_Node _First, _Node _Last, CRectPlacement.TRect* _Dest, _Vectorbool_iterator_base6* _Al, _Nonscalar_ptr_iterator_tag tag)
         {
             return (CRectPlacement.TRect*)CopyWords(RectIteratorTarget(&_First), RectIteratorTarget(&_Last), _Dest);
         }
 
-        internal static unsafe CRectPlacement.TPos* ra(_Concurrent_queue_iterator_base12 _First, _Concurrent_queue_iterator_base12 _Last, CRectPlacement.TPos* _Dest, _Allocator_base2* _Al, _Nonscalar_ptr_iterator_tag tag)
+        internal static unsafe CRectPlacement.TPos* UninitializedCopyPosRange(_Concurrent_queue_iterator_base12 _First, _Concurrent_queue_iterator_base12 _Last, CRectPlacement.TPos* _Dest, _Allocator_base2* _Al, _Nonscalar_ptr_iterator_tag tag)
         {
             return (CRectPlacement.TPos*)CopyWords(ConstPosIteratorTarget(&_First), ConstPosIteratorTarget(&_Last), _Dest);
         }
 
-        internal static unsafe CRectPlacement.TRect* rr(CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, CRectPlacement.TRect* _Dest, _Vectorbool_iterator_base6* _Al, _Nonscalar_ptr_iterator_tag tag)
+        internal static unsafe CRectPlacement.TRect* UninitializedMoveRects(CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, CRectPlacement.TRect* _Dest, _Vectorbool_iterator_base6* _Al, _Nonscalar_ptr_iterator_tag tag)
         {
             return (CRectPlacement.TRect*)CopyWords(_First, _Last, _Dest);
         }
 
-        internal static unsafe CRectPlacement.TPos* rs(CRectPlacement.TPos* _First, CRectPlacement.TPos* _Last, CRectPlacement.TPos* _Dest, _Allocator_base2* _Al, _Nonscalar_ptr_iterator_tag tag)
+        internal static unsafe CRectPlacement.TPos* UninitializedMovePositions(CRectPlacement.TPos* _First, CRectPlacement.TPos* _Last, CRectPlacement.TPos* _Dest, _Allocator_base2* _Al, _Nonscalar_ptr_iterator_tag tag)
         {
             return (CRectPlacement.TPos*)CopyWords(_First, _Last, _Dest);
         }
 
-        internal static unsafe CRectPlacement.TRect* qg(CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, CRectPlacement.TRect* _Dest)
+        internal static unsafe CRectPlacement.TRect* AssignRectRange(CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, CRectPlacement.TRect* _Dest)
         {
             return (CRectPlacement.TRect*)CopyWords(_First, _Last, _Dest);
         }
 
-        internal static unsafe CRectPlacement.TPos* qi(CRectPlacement.TPos* _First, CRectPlacement.TPos* _Last, CRectPlacement.TPos* _Dest)
+        internal static unsafe CRectPlacement.TPos* AssignPosRange(CRectPlacement.TPos* _First, CRectPlacement.TPos* _Last, CRectPlacement.TPos* _Dest)
         {
             return (CRectPlacement.TPos*)CopyWords(_First, _Last, _Dest);
         }
@@ -181,7 +181,7 @@ namespace RectPlacement
         /// Assigns each sheet of [first, last) onto the constructed sheet at dest in turn and
         /// returns dest's end.
         /// </summary>
-        internal static unsafe CRectPlacement* nm(CRectPlacement* _First, CRectPlacement* _Last, CRectPlacement* _Dest, _Nonscalar_ptr_iterator_tag tag)
+        internal static unsafe CRectPlacement* AssignPlacementRange(CRectPlacement* _First, CRectPlacement* _Last, CRectPlacement* _Dest, _Nonscalar_ptr_iterator_tag tag)
         {
             for (; _First != _Last; _First = (CRectPlacement*)((byte*)_First + 64))
             {
@@ -196,7 +196,7 @@ namespace RectPlacement
         /// Destroys a texture set: its sub-rect storage is freed, and each placement goes through
         /// DestroyPlacement before the placement block is freed.
         /// </summary>
-        internal static unsafe void rx(RectPlacer* self)
+        internal static unsafe void DestroyRectPlacer(RectPlacer* self)
         {
             DestroySubRects((_Vector_base40*)((byte*)self + 16));
             DestroyPlacements((_Container_base1*)self);

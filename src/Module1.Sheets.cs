@@ -122,7 +122,7 @@ namespace RectPlacement
         private static unsafe void ErasePosition(_Vector_base2* self, uint index)
         {
             CRectPlacement.TPos* at = (CRectPlacement.TPos*)((int)(index * 8u) + *(int*)self);
-            *(int*)((byte*)self + 4) = (int)qi((CRectPlacement.TPos*)((byte*)at + 8), (CRectPlacement.TPos*)*(int*)((byte*)self + 4), at);
+            *(int*)((byte*)self + 4) = (int)AssignPosRange((CRectPlacement.TPos*)((byte*)at + 8), (CRectPlacement.TPos*)*(int*)((byte*)self + 4), at);
         }
 
         /// <summary>
@@ -133,7 +133,7 @@ namespace RectPlacement
         {
             CRectPlacement.TRect* first = (CRectPlacement.TRect*)*(int*)self;
             CRectPlacement.TRect* last = (CRectPlacement.TRect*)*(int*)((byte*)self + 4);
-            of(self, GrowRectCapacity(self, count));
+            AllocateRectStorage(self, GrowRectCapacity(self, count));
             *(int*)((byte*)self + 4) = (int)MoveRects(self, first, last, (CRectPlacement.TRect*)*(int*)self);
             DeallocateRects((_Vectorbool_iterator_base6*)((byte*)self + 12), first, 0u);
         }
@@ -142,7 +142,7 @@ namespace RectPlacement
         {
             CRectPlacement.TPos* first = (CRectPlacement.TPos*)*(int*)self;
             CRectPlacement.TPos* last = (CRectPlacement.TPos*)*(int*)((byte*)self + 4);
-            og(self, GrowPosCapacity(self, count));
+            AllocatePosStorage(self, GrowPosCapacity(self, count));
             *(int*)((byte*)self + 4) = (int)MovePositions(self, first, last, (CRectPlacement.TPos*)*(int*)self);
             DeallocatePositions((_Allocator_base2*)((byte*)self + 12), first, 0u);
         }

@@ -593,8 +593,8 @@ namespace RectPlacement
         }
 
         /// <summary>
-        /// When _Val points into this vector, its position is kept as an index before ju can run.
-        /// The source is then recomputed from the begin pointer read after ju returns, so the copy
+        /// When _Val points into this vector, its index is kept before MakeRoomForPlacements runs.
+        /// The source is then recomputed from the begin pointer read after it returns, so the copy
         /// never uses a pointer taken before that call. Example: _Val at begin + 128 gives index 2.
         /// </summary>
         internal static unsafe void PushBackPlacement(_Container_base1* self, CRectPlacement* _Val)
@@ -607,21 +607,21 @@ namespace RectPlacement
                 uint index = (uint)(((int)_Val - *(int*)self) >> 6);
                 if ((int)last == *(int*)((byte*)self + 8))
                 {
-                    ju(self, 1u);
+                    MakeRoomForPlacements(self, 1u);
                 }
 
-                // end advances by one 64-byte element only after ob has written it.
-                ob((allocator12*)((byte*)self + 12), (CRectPlacement*)*(int*)((byte*)self + 4), (CRectPlacement*)((int)(index * 64u) + *(int*)self));
+                // end moves on by one 64-byte element only after CopyConstructPlacement wrote it.
+                CopyConstructPlacement((allocator12*)((byte*)self + 12), (CRectPlacement*)*(int*)((byte*)self + 4), (CRectPlacement*)((int)(index * 64u) + *(int*)self));
                 *(int*)((byte*)self + 4) = *(int*)((byte*)self + 4) + 64;
             }
             else
             {
                 if ((int)last == *(int*)((byte*)self + 8))
                 {
-                    ju(self, 1u);
+                    MakeRoomForPlacements(self, 1u);
                 }
 
-                ob((allocator12*)((byte*)self + 12), (CRectPlacement*)*(int*)((byte*)self + 4), _Val);
+                CopyConstructPlacement((allocator12*)((byte*)self + 12), (CRectPlacement*)*(int*)((byte*)self + 4), _Val);
                 *(int*)((byte*)self + 4) = *(int*)((byte*)self + 4) + 64;
             }
         }
@@ -1033,7 +1033,7 @@ namespace RectPlacement
         internal static unsafe CRectPlacement.TPos* FillPositions(_Vector_base2* self, CRectPlacement.TPos* _Ptr, uint _Count, CRectPlacement.TPos* _Pval)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-            pa(_Ptr, _Count, _Pval, (_Allocator_base2*)((byte*)self + 12), null, tag);
+            UninitializedFillPositions(_Ptr, _Count, _Pval, (_Allocator_base2*)((byte*)self + 12), null, tag);
             // The returned address lies just past the last filled position, at _Ptr + _Count * 8.
             return (CRectPlacement.TPos*)((byte*)_Ptr + (int)(_Count * 8u));
         }
@@ -1045,7 +1045,7 @@ namespace RectPlacement
 
         internal static unsafe CRectPlacement.TPos* AllocatePositions(_Allocator_base2* self, uint _Count)
         {
-            return nr(_Count, null);
+            return NewPositions(_Count, null);
         }
 
         internal static unsafe uint PlacementCapacity(_Container_base1* self)
@@ -1214,7 +1214,7 @@ namespace RectPlacement
 
         internal static unsafe CRectPlacement.TRect* AllocateRects(_Vectorbool_iterator_base6* self, uint _Count)
         {
-            return nw(_Count, null);
+            return NewRects(_Count, null);
         }
 
         internal static unsafe uint RectAllocatorMaxSize(_Vectorbool_iterator_base6* self)
@@ -1229,7 +1229,7 @@ namespace RectPlacement
 
         internal static unsafe CRectPlacement* AllocatePlacements(allocator12* self, uint _Count)
         {
-            return nx(_Count, null);
+            return NewPlacements(_Count, null);
         }
 
         internal static unsafe uint PlacementAllocatorMaxSize(allocator12* self)
@@ -1239,7 +1239,7 @@ namespace RectPlacement
 
         internal static unsafe RectPlacer.TSubRect* AllocateSubRects(allocator2* self, uint _Count)
         {
-            return ny(_Count, null);
+            return NewSubRects(_Count, null);
         }
 
         internal static unsafe uint SubRectAllocatorMaxSize(allocator2* self)
@@ -1301,7 +1301,7 @@ namespace RectPlacement
 
         internal static unsafe void ConstructPlacement(allocator12* _Alval, CRectPlacement* _Pdest, CRectPlacement* _Src)
         {
-            ob(_Alval, _Pdest, _Src);
+            CopyConstructPlacement(_Alval, _Pdest, _Src);
         }
 
         internal static unsafe RectPlacer.TSubRect* ForwardSubRect(RectPlacer.TSubRect* _Val)
@@ -1321,19 +1321,19 @@ namespace RectPlacement
         internal static unsafe CRectPlacement.TPos* CopyPositions(_Vector_base2* self, CRectPlacement.TPos* _First, CRectPlacement.TPos* _Last, CRectPlacement.TPos* _Ptr)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-            return ps(_First, _Last, _Ptr, (_Allocator_base2*)((byte*)self + 12), null, tag);
+            return UninitializedCopyPositions(_First, _Last, _Ptr, (_Allocator_base2*)((byte*)self + 12), null, tag);
         }
 
         internal static unsafe CRectPlacement* MovePlacementRange(CRectPlacement* _First, CRectPlacement* _Last, CRectPlacement* _Dest)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-            return nm(_First, _Last, _Dest, tag);
+            return AssignPlacementRange(_First, _Last, _Dest, tag);
         }
 
         internal static unsafe CRectPlacement.TRect* CopyRects(_Vector_base12* self, CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, CRectPlacement.TRect* _Ptr)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-            return pw(_First, _Last, _Ptr, (_Vectorbool_iterator_base6*)((byte*)self + 12), null, tag);
+            return UninitializedCopyRects(_First, _Last, _Ptr, (_Vectorbool_iterator_base6*)((byte*)self + 12), null, tag);
         }
 
         internal static unsafe void DestroyRectValues(CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, _Vectorbool_iterator_base6* _Al)
@@ -1343,13 +1343,13 @@ namespace RectPlacement
         internal static unsafe void FillPosValues(CRectPlacement.TPos* _First, uint _Count, CRectPlacement.TPos* _Pval, _Allocator_base2* _Al)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-            pa(_First, _Count, _Pval, _Al, null, tag);
+            UninitializedFillPositions(_First, _Count, _Pval, _Al, null, tag);
         }
 
         internal static unsafe CRectPlacement* CopyPlacements(_Container_base1* self, CRectPlacement* _First, CRectPlacement* _Last, CRectPlacement* _Ptr)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-            return pz(_First, _Last, _Ptr, (allocator12*)((byte*)self + 12), null, tag);
+            return UninitializedCopyPlacements(_First, _Last, _Ptr, (allocator12*)((byte*)self + 12), null, tag);
         }
 
         internal static unsafe void DestroyPlacementValues(CRectPlacement* _First, CRectPlacement* _Last, allocator12* _Al)
@@ -1369,7 +1369,7 @@ namespace RectPlacement
         internal static unsafe RectPlacer.TSubRect* CopySubRects(_Vector_base40* self, RectPlacer.TSubRect* _First, RectPlacer.TSubRect* _Last, RectPlacer.TSubRect* _Ptr)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-            return qc(_First, _Last, _Ptr, (allocator2*)((byte*)self + 12), null, tag);
+            return UninitializedCopySubRects(_First, _Last, _Ptr, (allocator2*)((byte*)self + 12), null, tag);
         }
 
         internal static unsafe void DestroySubRectValues(RectPlacer.TSubRect* _First, RectPlacer.TSubRect* _Last, allocator2* _Al)
@@ -1437,7 +1437,7 @@ namespace RectPlacement
         internal static unsafe CRectPlacement.TPos* UncheckedCopyPositions(CRectPlacement.TPos* _First, CRectPlacement.TPos* _Last, CRectPlacement.TPos* _Dest, _Allocator_base2* _Al)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-            return ps(_First, _Last, _Dest, _Al, null, tag);
+            return UninitializedCopyPositions(_First, _Last, _Dest, _Al, null, tag);
         }
 
         internal static unsafe CRectPlacement.TPos* UncheckedPos(CRectPlacement.TPos* _Src)
@@ -1458,7 +1458,7 @@ namespace RectPlacement
         internal static unsafe CRectPlacement.TRect* UncheckedCopyRects(CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, CRectPlacement.TRect* _Dest, _Vectorbool_iterator_base6* _Al)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-            return pw(_First, _Last, _Dest, _Al, null, tag);
+            return UninitializedCopyRects(_First, _Last, _Dest, _Al, null, tag);
         }
 
         internal static unsafe void DestroyRectValues(CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, _Vectorbool_iterator_base6* _Al, _Nonscalar_ptr_iterator_tag tag)
@@ -1473,7 +1473,7 @@ namespace RectPlacement
         internal static unsafe CRectPlacement* UncheckedCopyPlacements(CRectPlacement* _First, CRectPlacement* _Last, CRectPlacement* _Dest, allocator12* _Al)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-            return pz(_First, _Last, _Dest, _Al, null, tag);
+            return UninitializedCopyPlacements(_First, _Last, _Dest, _Al, null, tag);
         }
 
         internal static unsafe void DestroyPlacementValues(CRectPlacement* _First, CRectPlacement* _Last, allocator12* _Al, _Nonscalar_ptr_iterator_tag tag)
@@ -1492,7 +1492,7 @@ namespace RectPlacement
         internal static unsafe RectPlacer.TSubRect* UncheckedCopySubRects(RectPlacer.TSubRect* _First, RectPlacer.TSubRect* _Last, RectPlacer.TSubRect* _Dest, allocator2* _Al)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-            return qc(_First, _Last, _Dest, _Al, null, tag);
+            return UninitializedCopySubRects(_First, _Last, _Dest, _Al, null, tag);
         }
 
         internal static unsafe void DestroySubRectValues(RectPlacer.TSubRect* _First, RectPlacer.TSubRect* _Last, allocator2* _Al, _Nonscalar_ptr_iterator_tag tag)
@@ -1502,13 +1502,13 @@ namespace RectPlacement
         internal static unsafe CRectPlacement.TRect* CopyRectRange(_Vector_base12* self, _Node _First, _Node _Last, CRectPlacement.TRect* _Ptr)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-            return qy(_First, _Last, _Ptr, (_Vectorbool_iterator_base6*)((byte*)self + 12), tag);
+            return UninitializedCopyRectRange(_First, _Last, _Ptr, (_Vectorbool_iterator_base6*)((byte*)self + 12), tag);
         }
 
         internal static unsafe CRectPlacement.TPos* CopyPosRange(_Vector_base2* self, _Concurrent_queue_iterator_base12 _First, _Concurrent_queue_iterator_base12 _Last, CRectPlacement.TPos* _Ptr)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-            return ra(_First, _Last, _Ptr, (_Allocator_base2*)((byte*)self + 12), tag);
+            return UninitializedCopyPosRange(_First, _Last, _Ptr, (_Allocator_base2*)((byte*)self + 12), tag);
         }
 
         /// <summary>
@@ -1539,16 +1539,16 @@ namespace RectPlacement
                     {
                         // end is set from _Right's count, so any old elements beyond that point
                         // are dropped.
-                        qg((CRectPlacement.TRect*)rightBegin, (CRectPlacement.TRect*)rightEnd, (CRectPlacement.TRect*)begin);
+                        AssignRectRange((CRectPlacement.TRect*)rightBegin, (CRectPlacement.TRect*)rightEnd, (CRectPlacement.TRect*)begin);
                         *(int*)((byte*)self + 4) = (*(int*)((byte*)_Right + 4) - *(int*)_Right) / 24 * 24 + *(int*)self;
                     }
                     else if ((uint)count <= (uint)((*(int*)((byte*)self + 8) - begin) / 24))
                     {
                         // middle is _Right's element at self's old size. Example: self holds 2
-                        // with room for 4 and _Right holds 3; middle is rightBegin + 48, qg copies
-                        // two, and MoveRects places the third at self's end.
+                        // with room for 4 and _Right holds 3; middle is rightBegin + 48,
+                        // AssignRectRange copies two, and MoveRects places the third at self's end.
                         CRectPlacement.TRect* middle = (CRectPlacement.TRect*)(size * 24 + rightBegin);
-                        qg((CRectPlacement.TRect*)rightBegin, middle, (CRectPlacement.TRect*)begin);
+                        AssignRectRange((CRectPlacement.TRect*)rightBegin, middle, (CRectPlacement.TRect*)begin);
                         *(int*)((byte*)self + 4) = (int)MoveRects(self, middle, (CRectPlacement.TRect*)*(int*)((byte*)_Right + 4), (CRectPlacement.TRect*)*(int*)((byte*)self + 4));
                     }
                     else
@@ -1559,8 +1559,8 @@ namespace RectPlacement
                         }
 
                         uint newCount = (uint)((*(int*)((byte*)_Right + 4) - *(int*)_Right) / 24);
-                        // Nothing is copied unless of returns true.
-                        if (of(self, newCount))
+                        // Nothing is copied unless AllocateRectStorage returns true.
+                        if (AllocateRectStorage(self, newCount))
                         {
                             *(int*)((byte*)self + 4) = (int)MoveRects(self, (CRectPlacement.TRect*)*(int*)_Right, (CRectPlacement.TRect*)*(int*)((byte*)_Right + 4), (CRectPlacement.TRect*)*(int*)self);
                         }
@@ -1592,13 +1592,13 @@ namespace RectPlacement
                     int size = *(int*)((byte*)self + 4) - begin >> 3;
                     if ((uint)count <= (uint)size)
                     {
-                        qi((CRectPlacement.TPos*)rightBegin, (CRectPlacement.TPos*)rightEnd, (CRectPlacement.TPos*)begin);
+                        AssignPosRange((CRectPlacement.TPos*)rightBegin, (CRectPlacement.TPos*)rightEnd, (CRectPlacement.TPos*)begin);
                         *(int*)((byte*)self + 4) = (*(int*)((byte*)_Right + 4) - *(int*)_Right >> 3) * 8 + *(int*)self;
                     }
                     else if ((uint)count <= (uint)(*(int*)((byte*)self + 8) - begin >> 3))
                     {
                         CRectPlacement.TPos* middle = (CRectPlacement.TPos*)(size * 8 + rightBegin);
-                        qi((CRectPlacement.TPos*)rightBegin, middle, (CRectPlacement.TPos*)begin);
+                        AssignPosRange((CRectPlacement.TPos*)rightBegin, middle, (CRectPlacement.TPos*)begin);
                         *(int*)((byte*)self + 4) = (int)MovePositions(self, middle, (CRectPlacement.TPos*)*(int*)((byte*)_Right + 4), (CRectPlacement.TPos*)*(int*)((byte*)self + 4));
                     }
                     else
@@ -1609,7 +1609,7 @@ namespace RectPlacement
                         }
 
                         uint newCount = (uint)(*(int*)((byte*)_Right + 4) - *(int*)_Right >> 3);
-                        if (og(self, newCount))
+                        if (AllocatePosStorage(self, newCount))
                         {
                             *(int*)((byte*)self + 4) = (int)MovePositions(self, (CRectPlacement.TPos*)*(int*)_Right, (CRectPlacement.TPos*)*(int*)((byte*)_Right + 4), (CRectPlacement.TPos*)*(int*)self);
                         }
@@ -1680,25 +1680,25 @@ namespace RectPlacement
         internal static unsafe CRectPlacement.TRect* UncheckedCopyRectRange(_Node _First, _Node _Last, CRectPlacement.TRect* _Dest, _Vectorbool_iterator_base6* _Al)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-            return qy(_First, _Last, _Dest, _Al, tag);
+            return UninitializedCopyRectRange(_First, _Last, _Dest, _Al, tag);
         }
 
         internal static unsafe CRectPlacement.TPos* UncheckedCopyPosRange(_Concurrent_queue_iterator_base12 _First, _Concurrent_queue_iterator_base12 _Last, CRectPlacement.TPos* _Dest, _Allocator_base2* _Al)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-            return ra(_First, _Last, _Dest, _Al, tag);
+            return UninitializedCopyPosRange(_First, _Last, _Dest, _Al, tag);
         }
 
         internal static unsafe CRectPlacement.TRect* MoveRects(_Vector_base12* self, CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, CRectPlacement.TRect* _Ptr)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-            return rr(_First, _Last, _Ptr, (_Vectorbool_iterator_base6*)((byte*)self + 12), tag);
+            return UninitializedMoveRects(_First, _Last, _Ptr, (_Vectorbool_iterator_base6*)((byte*)self + 12), tag);
         }
 
         internal static unsafe CRectPlacement.TPos* MovePositions(_Vector_base2* self, CRectPlacement.TPos* _First, CRectPlacement.TPos* _Last, CRectPlacement.TPos* _Ptr)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-            return rs(_First, _Last, _Ptr, (_Allocator_base2*)((byte*)self + 12), tag);
+            return UninitializedMovePositions(_First, _Last, _Ptr, (_Allocator_base2*)((byte*)self + 12), tag);
         }
 
         internal static unsafe void DestroyRectAt(_Vectorbool_iterator_base6* self, CRectPlacement.TRect* _Ptr)
@@ -1748,13 +1748,13 @@ namespace RectPlacement
         internal static unsafe CRectPlacement.TRect* UncheckedMoveRects(CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, CRectPlacement.TRect* _Dest, _Vectorbool_iterator_base6* _Al)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-            return rr(_First, _Last, _Dest, _Al, tag);
+            return UninitializedMoveRects(_First, _Last, _Dest, _Al, tag);
         }
 
         internal static unsafe CRectPlacement.TPos* UncheckedMovePositions(CRectPlacement.TPos* _First, CRectPlacement.TPos* _Last, CRectPlacement.TPos* _Dest, _Allocator_base2* _Al)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-            return rs(_First, _Last, _Dest, _Al, tag);
+            return UninitializedMovePositions(_First, _Last, _Dest, _Al, tag);
         }
 
         internal static unsafe void DestructRect(CRectPlacement.TRect* _Ptr)
@@ -1812,11 +1812,11 @@ namespace RectPlacement
         }
 
         /// <summary>
-        /// Same flag rule as DeletePlacement, with rx run first.
+        /// Same flag rule as DeletePlacement, with DestroyRectPlacer run first.
         /// </summary>
         internal static unsafe void* DeleteRectPlacer(RectPlacer* self, uint flags)
         {
-            rx(self);
+            DestroyRectPlacer(self);
             if ((flags & 1u) != 0u)
             {
                 delete((void*)self);
