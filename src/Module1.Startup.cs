@@ -22,40 +22,41 @@ namespace RectPlacement
         internal static __enative_startup_state __native_startup_state;
 
         /// <summary>
-        /// fh: the per-process start-up is done. fj: the native start-up is done. fs: the native
-        /// start-up ran from this module's start, so its exit work (_cexit) is owed. fi: the
-        /// default domain was entered, so it must be uninitialized.
+        /// NativeExitOwed: the native start-up ran from this module's start, so its exit work
+        /// (_cexit) is owed. DefaultDomainEntered: the default domain was entered, so it must be
+        /// uninitialized.
         /// </summary>
         [FixedAddressValueType]
-        internal static bool fh;
+        internal static bool PerProcessInitialized;
 
         [FixedAddressValueType]
-        internal static bool fj;
+        internal static bool NativeInitialized;
 
         [FixedAddressValueType]
-        internal static bool fs;
+        internal static bool NativeExitOwed;
 
         [FixedAddressValueType]
-        internal static bool fi;
+        internal static bool DefaultDomainEntered;
 
         /// <summary>
         /// The domains that have started the module and not yet unloaded it.
         /// </summary>
         [FixedAddressValueType]
-        internal static int fk;
+        internal static int DomainCount;
 
         /// <summary>
-        /// The per-process exit list: fw counts its 4-byte entries, fx and fy are its begin and
-        /// end, stored encoded like those of the app-domain list.
+        /// The per-process exit list: __exit_list_size counts its 4-byte entries, and
+        /// __onexitbegin_m and __onexitend_m are its begin and end, stored encoded like those of
+        /// the app-domain list.
         /// </summary>
         [FixedAddressValueType]
-        internal static uint fw;
+        internal static uint __exit_list_size;
 
         [FixedAddressValueType]
-        internal static unsafe void** fx;
+        internal static unsafe void** __onexitbegin_m;
 
         [FixedAddressValueType]
-        internal static unsafe void** fy;
+        internal static unsafe void** __onexitend_m;
 
         /// <summary>
         /// The module's start, run by the CLR when it loads the assembly: the language support
@@ -80,7 +81,7 @@ namespace RectPlacement
         /// The start-up phases in order. Each stores its own text in the GC root before it starts
         /// and leaves its state Finished.
         /// </summary>
-        internal static unsafe void to(LanguageSupport* self)
+        internal static unsafe void RunStartupPhases(LanguageSupport* self)
         {
             IsDefaultDomain = AppDomain.CurrentDomain.IsDefaultAppDomain();
 
@@ -98,22 +99,22 @@ namespace RectPlacement
             // exit work (_cexit) due when the last domain unloads.
             SetGcRootTarget((cp*)self, "The C++ module failed to load during native initialization.\n");
             NativeState = Progress.State.Started;
-            if (sw() && __native_startup_state == __enative_startup_state.__uninitialized)
+            if (HasNative() && __native_startup_state == __enative_startup_state.__uninitialized)
             {
                 __native_startup_state = __enative_startup_state.__initializing;
                 __native_startup_state = __enative_startup_state.__initialized;
-                fj = true;
-                fs = true;
+                NativeInitialized = true;
+                NativeExitOwed = true;
             }
 
             NativeState = Progress.State.Finished;
 
             SetGcRootTarget((cp*)self, "The C++ module failed to load during process initialization.\n");
             PerProcessState = Progress.State.Started;
-            if (sv() && !fh)
+            if (HasPerProcess() && !PerProcessInitialized)
             {
                 _initatexit_m();
-                fh = true;
+                PerProcessInitialized = true;
             }
 
             PerProcessState = Progress.State.Finished;
@@ -131,7 +132,7 @@ namespace RectPlacement
         /// The module has per-process work: its per-process exit list.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static bool sv()
+        internal static bool HasPerProcess()
         {
             return true;
         }
@@ -140,7 +141,7 @@ namespace RectPlacement
         /// The module has native start-up work: the C runtime it calls.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static bool sw()
+        internal static bool HasNative()
         {
             return true;
         }
@@ -149,13 +150,13 @@ namespace RectPlacement
         /// Runs KeepAliveCallback in the default domain, the one domain here, and records that it
         /// was entered.
         /// </summary>
-        internal static unsafe void sz()
+        internal static unsafe void EnterDefaultDomain()
         {
             KeepAliveCallback(null);
-            fi = true;
+            DefaultDomainEntered = true;
         }
 
-        internal static unsafe void tr()
+        internal static unsafe void LeaveDefaultDomain()
         {
             if (NeedsUninitialization())
             {
@@ -170,7 +171,7 @@ namespace RectPlacement
 
         internal static unsafe void _exit_callback()
         {
-            RunExitList(ref fw, ref fx, ref fy);
+            RunExitList(ref __exit_list_size, ref __onexitbegin_m, ref __onexitend_m);
         }
 
         /// <summary>
@@ -206,18 +207,18 @@ namespace RectPlacement
         /// <summary>
         /// Stores the lock object in a new GCHandle kept in LockHandle.
         /// </summary>
-        internal static unsafe void uf(object value)
+        internal static unsafe void StoreLockObject(object value)
         {
             LockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
         }
 
-        internal static object ug()
+        internal static object GetLockObject()
         {
             ValueType handle = GetLockHandle();
             return handle == null ? null : ((GCHandle)handle).Target;
         }
 
-        internal static unsafe void uh()
+        internal static unsafe void FreeLockHandle()
         {
             ValueType handle = GetLockHandle();
             if (handle != null)

@@ -2024,13 +2024,13 @@ namespace RectPlacement
         {
             // The second branch also requires native start-up to be in the __uninitialized state.
             // Once native start-up is under way or done, only the first branch can make this true.
-            return (sv() && !fh) || (sw() && !fj && __native_startup_state == __enative_startup_state.__uninitialized);
+            return (HasPerProcess() && !PerProcessInitialized) || (HasNative() && !NativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         internal static bool NeedsUninitialization()
         {
-            return fi;
+            return DefaultDomainEntered;
         }
 
         internal static void ResetInitialized()
@@ -2072,7 +2072,7 @@ namespace RectPlacement
         internal static unsafe void InitializeDefaultAppDomain(LanguageSupport* self)
         {
             SetGcRootTarget((cp*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-            sz();
+            EnterDefaultDomain();
         }
 
         [SecurityCritical]
@@ -2094,18 +2094,18 @@ namespace RectPlacement
         internal static unsafe int UninitializeDefaultDomain(void* cookie)
         {
             _exit_callback();
-            fh = false;
-            // _cexit runs only when fs is set, and fs is cleared with it, so a second call cannot
+            PerProcessInitialized = false;
+            // _cexit runs only when NativeExitOwed is set and clears it, so a second call cannot
             // run _cexit again. Resetting __native_startup_state makes NeedsInitialization treat
             // native start-up as not begun.
-            if (fs)
+            if (NativeExitOwed)
             {
                 _cexit();
                 __native_startup_state = __enative_startup_state.__uninitialized;
-                fs = false;
+                NativeExitOwed = false;
             }
 
-            fj = false;
+            NativeInitialized = false;
             return 0;
         }
 
@@ -2116,16 +2116,16 @@ namespace RectPlacement
         {
             // Initialized must be set, and the exchange lets only the first unload event for this
             // domain through. A repeated event therefore neither runs the exit callbacks twice nor
-            // decrements fk again.
+            // decrements DomainCount again.
             if (Initialized != 0 && Interlocked.Exchange(ref Uninitialized, 1) == 0)
             {
-                // The decrement result decides the call to tr, so only the domain that brings fk
-                // to zero runs it.
-                bool lastDomain = Interlocked.Decrement(ref fk) == 0;
+                // The decrement result decides the call to LeaveDefaultDomain, so only the domain
+                // that brings DomainCount to zero runs it.
+                bool lastDomain = Interlocked.Decrement(ref DomainCount) == 0;
                 _app_exit_callback();
                 if (lastDomain)
                 {
-                    tr();
+                    LeaveDefaultDomain();
                 }
             }
         }
@@ -2137,13 +2137,13 @@ namespace RectPlacement
         {
             try
             {
-                // Whether tr runs is fixed by the decrement here, before the app-domain exit
-                // callbacks run.
-                bool lastDomain = Interlocked.Decrement(ref fk) == 0;
+                // Whether LeaveDefaultDomain runs is fixed by the decrement here, before the
+                // app-domain exit callbacks run.
+                bool lastDomain = Interlocked.Decrement(ref DomainCount) == 0;
                 UninitializeAppDomain();
                 if (lastDomain)
                 {
-                    tr();
+                    LeaveDefaultDomain();
                 }
             }
             catch (Exception nestedException)
@@ -2189,16 +2189,16 @@ namespace RectPlacement
                     // The increment sits in a finally inside a constrained region, so a thread
                     // abort cannot land between the increment and setting domainCounted. The flag
                     // therefore always says whether the count must be undone.
-                    Interlocked.Increment(ref fk);
+                    Interlocked.Increment(ref DomainCount);
                     domainCounted = true;
                 }
 
-                to(self);
+                RunStartupPhases(self);
             }
             catch (Exception exception)
             {
-                // Without this check, a failure before the increment would decrement fk for a
-                // domain that was never counted.
+                // Without this check, a failure before the increment would decrement DomainCount
+                // for a domain that was never counted.
                 if (domainCounted)
                 {
                     Cleanup(self, exception);
@@ -2269,7 +2269,7 @@ namespace RectPlacement
         internal static unsafe void ResetLockObject(object value)
         {
             LockHandle = null;
-            uf(value);
+            StoreLockObject(value);
         }
 
         [SecuritySafeCritical]
@@ -2277,7 +2277,7 @@ namespace RectPlacement
         [return: MarshalAs(UnmanagedType.U1)]
         internal static bool IsLockInitialized()
         {
-            return ug() != null;
+            return GetLockObject() != null;
         }
 
         [SecurityCritical]
@@ -2289,7 +2289,7 @@ namespace RectPlacement
             if (!IsLockInitialized())
             {
                 LockHandle = null;
-                uf(new object());
+                StoreLockObject(new object());
                 LockRefCount = 0;
             }
 
@@ -2300,11 +2300,11 @@ namespace RectPlacement
         [DebuggerStepThrough]
         internal static void ReleaseLockRef()
         {
-            // uh runs only on the release that brings the count to exactly zero.
+            // FreeLockHandle runs only on the release that brings the count to exactly zero.
             LockRefCount = LockRefCount - 1;
             if (LockRefCount == 0)
             {
-                uh();
+                FreeLockHandle();
             }
         }
 
@@ -2313,16 +2313,16 @@ namespace RectPlacement
         internal static void EnterLock()
         {
             // Neither EnterLock nor ExitLock checks for a lock. Monitor.Enter and Monitor.Exit
-            // throw ArgumentNullException when ug() returns null, so use the Try forms when the
-            // lock may be absent.
-            Monitor.Enter(ug());
+            // throw ArgumentNullException when GetLockObject() returns null, so use the Try forms
+            // when the lock may be absent.
+            Monitor.Enter(GetLockObject());
         }
 
         [SecurityCritical]
         [DebuggerStepThrough]
         internal static void ExitLock()
         {
-            Monitor.Exit(ug());
+            Monitor.Exit(GetLockObject());
         }
 
         [SecurityCritical]
@@ -2335,7 +2335,7 @@ namespace RectPlacement
             // matching exit is owed.
             if (IsLockInitialized())
             {
-                Monitor.Enter(ug());
+                Monitor.Enter(GetLockObject());
                 entered = true;
             }
 
@@ -2350,7 +2350,7 @@ namespace RectPlacement
             bool exited = false;
             if (IsLockInitialized())
             {
-                Monitor.Exit(ug());
+                Monitor.Exit(GetLockObject());
                 exited = true;
             }
 
@@ -2362,8 +2362,8 @@ namespace RectPlacement
         [return: MarshalAs(UnmanagedType.U1)]
         internal static bool InitializeLock()
         {
-            // The result is read after the reference is added, so false means ug() still returns
-            // null.
+            // The result is read after the reference is added, so false means GetLockObject()
+            // still returns null.
             AddLockRef();
             return IsLockInitialized();
         }
@@ -2376,7 +2376,7 @@ namespace RectPlacement
             LockRefCount = LockRefCount - 1;
             if (LockRefCount == 0)
             {
-                uh();
+                FreeLockHandle();
             }
         }
 
@@ -2500,9 +2500,9 @@ namespace RectPlacement
                 // 128 bytes is 32 entries of 4 bytes, matching the size of 32 stored below. begin
                 // equal to end marks the list as empty.
                 IntPtr block = Marshal.AllocHGlobal(128);
-                fx = (void**)EncodePointer(block.ToPointer());
-                fy = fx;
-                fw = 32u;
+                __onexitbegin_m = (void**)EncodePointer(block.ToPointer());
+                __onexitend_m = __onexitbegin_m;
+                __exit_list_size = 32u;
                 result = 1;
             }
 

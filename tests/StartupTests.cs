@@ -36,8 +36,8 @@ public unsafe class StartupTests
         Assert.Equal(Progress.State.Finished, Module1.PerProcessState);
         Assert.Equal(Progress.State.Finished, Module1.PerAppDomainState);
         Assert.Equal(1, Module1.Initialized);
-        Assert.Equal(1, Module1.fk);
-        Assert.Equal(32u, Module1.fw);
+        Assert.Equal(1, Module1.DomainCount);
+        Assert.Equal(32u, Module1.__exit_list_size);
         Assert.True(Module1.IsLockInitialized());
     }
 
@@ -45,9 +45,9 @@ public unsafe class StartupTests
     public void ExitFunctionsRunLastRegisteredFirstAtDomainUnloadAndOnlyOnce()
     {
         Calls.Clear();
-        fixed (uint* size = &Module1.fw)
-        fixed (void*** end = &Module1.fy)
-        fixed (void*** begin = &Module1.fx)
+        fixed (uint* size = &Module1.__exit_list_size)
+        fixed (void*** end = &Module1.__onexitend_m)
+        fixed (void*** begin = &Module1.__onexitbegin_m)
         {
             Assert.Equal(0, Module1._atexit_helper(&P, size, end, begin));
         }
@@ -121,7 +121,7 @@ public unsafe class StartupTests
 
         // Cleanup took this domain off the count and ran its exit list; both are restored.
         Module1.DestroyLanguageSupport(&support);
-        Interlocked.Increment(ref Module1.fk);
+        Interlocked.Increment(ref Module1.DomainCount);
         Module1._initatexit_app_domain();
     }
 
