@@ -15,7 +15,7 @@ namespace System.Runtime.CompilerServices
 }
 
 // The C++ runtime's details of the module's start-up and unload.
-namespace d
+namespace CrtImplementationDetails
 {
     internal static class Progress
     {
@@ -35,7 +35,7 @@ namespace d
     }
 
     /// <summary>
-    /// Its cp, the GC root that holds the current error text, sits at offset 0.
+    /// Its gcroot, the GC root that holds the current error text, sits at offset 0.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 4)]
     internal struct LanguageSupport
@@ -46,7 +46,7 @@ namespace d
     /// A GCHandle value in 4 bytes.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 4)]
-    internal struct cp
+    internal struct gcroot
     {
     }
 

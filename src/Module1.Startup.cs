@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 namespace RectPlacement
 {
-    using d;
+    using CrtImplementationDetails;
 
     internal partial class Module1
     {
@@ -86,7 +86,7 @@ namespace RectPlacement
             IsDefaultDomain = AppDomain.CurrentDomain.IsDefaultAppDomain();
 
             // The module has no native vtables to fix up, so the phase only moves its state on.
-            SetGcRootTarget((cp*)self, "The C++ module failed to load during vtable initialization.\n");
+            SetGcRootTarget((gcroot*)self, "The C++ module failed to load during vtable initialization.\n");
             VtableState = Progress.State.Started;
             VtableState = Progress.State.Finished;
 
@@ -97,7 +97,7 @@ namespace RectPlacement
 
             // The module has no native constructors; starting the C runtime's part here makes its
             // exit work (_cexit) due when the last domain unloads.
-            SetGcRootTarget((cp*)self, "The C++ module failed to load during native initialization.\n");
+            SetGcRootTarget((gcroot*)self, "The C++ module failed to load during native initialization.\n");
             NativeState = Progress.State.Started;
             if (HasNative() && __native_startup_state == __enative_startup_state.__uninitialized)
             {
@@ -109,7 +109,7 @@ namespace RectPlacement
 
             NativeState = Progress.State.Finished;
 
-            SetGcRootTarget((cp*)self, "The C++ module failed to load during process initialization.\n");
+            SetGcRootTarget((gcroot*)self, "The C++ module failed to load during process initialization.\n");
             PerProcessState = Progress.State.Started;
             if (HasPerProcess() && !PerProcessInitialized)
             {
@@ -119,7 +119,7 @@ namespace RectPlacement
 
             PerProcessState = Progress.State.Finished;
 
-            SetGcRootTarget((cp*)self, "The C++ module failed to load during appdomain initialization.\n");
+            SetGcRootTarget((gcroot*)self, "The C++ module failed to load during appdomain initialization.\n");
             PerAppDomainState = Progress.State.Started;
             _initatexit_app_domain();
             PerAppDomainState = Progress.State.Finished;

@@ -8,7 +8,7 @@ using System.Threading;
 
 namespace RectPlacement
 {
-    using d;
+    using CrtImplementationDetails;
     using std;
 
     internal partial class Module1
@@ -86,12 +86,12 @@ namespace RectPlacement
         [DllImport("MSVCR100.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
-        internal static extern unsafe void ut(_Container_base0* p0);
+        internal static extern unsafe void OrphanAll(_Container_base0* p0);
 
         [DllImport("MSVCR100.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
-        internal static extern unsafe exception* uu(exception* p0, exception* p1);
+        internal static extern unsafe exception* ConstructException(exception* p0, exception* p1);
 
         [DllImport("MSVCR100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -146,12 +146,12 @@ namespace RectPlacement
         [DllImport("MSVCR100.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
-        internal static extern unsafe void uw(exception* p0);
+        internal static extern unsafe void DestroyException(exception* p0);
 
         [DllImport("MSVCR100.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
-        internal static extern unsafe exception* uu(exception* p0, sbyte** p1);
+        internal static extern unsafe exception* ConstructException(exception* p0, sbyte** p1);
 
         [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
@@ -528,7 +528,7 @@ namespace RectPlacement
         {
             if (*(int*)self != 0)
             {
-                ut((_Container_base0*)self);
+                OrphanAll((_Container_base0*)self);
                 delete((void*)*(int*)self);
             }
 
@@ -571,7 +571,7 @@ namespace RectPlacement
         {
             if (*(int*)self != 0)
             {
-                ut((_Container_base0*)self);
+                OrphanAll((_Container_base0*)self);
                 delete((void*)*(int*)self);
             }
 
@@ -733,7 +733,7 @@ namespace RectPlacement
         {
             if (*(int*)self != 0)
             {
-                ut((_Container_base0*)self);
+                OrphanAll((_Container_base0*)self);
                 delete((void*)*(int*)self);
             }
 
@@ -788,7 +788,7 @@ namespace RectPlacement
         {
             if (*(int*)self != 0)
             {
-                ut((_Container_base0*)self);
+                OrphanAll((_Container_base0*)self);
                 delete((void*)*(int*)self);
             }
 
@@ -1522,7 +1522,7 @@ namespace RectPlacement
         {
             if (self != _Right)
             {
-                ut((_Container_base0*)self);
+                OrphanAll((_Container_base0*)self);
                 int rightEnd = *(int*)((byte*)_Right + 4);
                 int rightBegin = *(int*)_Right;
                 int count = (rightEnd - rightBegin) / 24;
@@ -1578,7 +1578,7 @@ namespace RectPlacement
         {
             if (self != _Right)
             {
-                ut((_Container_base0*)self);
+                OrphanAll((_Container_base0*)self);
                 int rightEnd = *(int*)((byte*)_Right + 4);
                 int rightBegin = *(int*)_Right;
                 int count = rightEnd - rightBegin >> 3;
@@ -1850,7 +1850,7 @@ namespace RectPlacement
         {
             if (*(int*)self != 0)
             {
-                ut((_Container_base0*)self);
+                OrphanAll((_Container_base0*)self);
                 delete((void*)*(int*)self);
             }
 
@@ -1868,7 +1868,7 @@ namespace RectPlacement
         {
             if (*(int*)self != 0)
             {
-                ut((_Container_base0*)self);
+                OrphanAll((_Container_base0*)self);
                 CRectPlacement* last = (CRectPlacement*)*(int*)((byte*)self + 4);
                 CRectPlacement* current = (CRectPlacement*)*(int*)self;
                 if (current != last)
@@ -1910,7 +1910,7 @@ namespace RectPlacement
         {
             if (*(int*)self != 0)
             {
-                ut((_Container_base0*)self);
+                OrphanAll((_Container_base0*)self);
                 delete((void*)*(int*)self);
             }
 
@@ -2071,7 +2071,7 @@ namespace RectPlacement
         [SecurityCritical]
         internal static unsafe void InitializeDefaultAppDomain(LanguageSupport* self)
         {
-            SetGcRootTarget((cp*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+            SetGcRootTarget((gcroot*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
             EnterDefaultDomain();
         }
 
@@ -2079,7 +2079,7 @@ namespace RectPlacement
         [DebuggerStepThrough]
         internal static unsafe void InitializeUninitializer(LanguageSupport* self)
         {
-            SetGcRootTarget((cp*)self, "The C++ module failed to load during registration for the unload events.\n");
+            SetGcRootTarget((gcroot*)self, "The C++ module failed to load during registration for the unload events.\n");
             EventHandler handler = new EventHandler(DomainUnload);
             ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
         }
@@ -2157,14 +2157,14 @@ namespace RectPlacement
         [SecurityCritical]
         internal static unsafe LanguageSupport* ConstructLanguageSupport(LanguageSupport* self)
         {
-            ConstructGcRoot((cp*)self);
+            ConstructGcRoot((gcroot*)self);
             return self;
         }
 
         [SecurityCritical]
         internal static unsafe void DestroyLanguageSupport(LanguageSupport* self)
         {
-            DestroyGcRoot((cp*)self);
+            DestroyGcRoot((gcroot*)self);
         }
 
         [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
@@ -2179,7 +2179,7 @@ namespace RectPlacement
                 // Each initialization phase stores its own text in the GC root before it starts.
                 // The exception below reports whatever text is there when the failure happens, so
                 // it names the latest phase that began.
-                SetGcRootTarget((cp*)self, "The C++ module failed to load.\n");
+                SetGcRootTarget((gcroot*)self, "The C++ module failed to load.\n");
                 RuntimeHelpers.PrepareConstrainedRegions();
                 try
                 {
@@ -2204,13 +2204,13 @@ namespace RectPlacement
                     Cleanup(self, exception);
                 }
 
-                throw new ModuleLoadException(GetGcRootTarget((cp*)self), exception);
+                throw new ModuleLoadException(GetGcRootTarget((gcroot*)self), exception);
             }
         }
 
         [SecuritySafeCritical]
         [DebuggerStepThrough]
-        internal static unsafe cp* ConstructGcRoot(cp* self)
+        internal static unsafe gcroot* ConstructGcRoot(gcroot* self)
         {
             // The handle starts with a null target that SetGcRootTarget fills in later. Its value
             // goes into the first 4 bytes of self, so this layout assumes 32-bit pointers.
@@ -2221,7 +2221,7 @@ namespace RectPlacement
 
         [SecurityCritical]
         [DebuggerStepThrough]
-        internal static unsafe void DestroyGcRoot(cp* self)
+        internal static unsafe void DestroyGcRoot(gcroot* self)
         {
             // The slot is zeroed after Free so it no longer holds the value of a released handle.
             IntPtr pointer = new IntPtr(*(int*)self);
@@ -2232,7 +2232,7 @@ namespace RectPlacement
 
         [SecurityCritical]
         [DebuggerStepThrough]
-        internal static unsafe cp* SetGcRootTarget(cp* self, string t)
+        internal static unsafe gcroot* SetGcRootTarget(gcroot* self, string t)
         {
             IntPtr pointer = new IntPtr(*(int*)self);
             GCHandle handle = (GCHandle)pointer;
@@ -2241,7 +2241,7 @@ namespace RectPlacement
         }
 
         [SecuritySafeCritical]
-        internal static unsafe string GetGcRootTarget(cp* self)
+        internal static unsafe string GetGcRootTarget(gcroot* self)
         {
             IntPtr pointer = new IntPtr(*(int*)self);
             GCHandle handle = (GCHandle)pointer;

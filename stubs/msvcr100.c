@@ -87,7 +87,7 @@ void delete(void *p)
 }
 
 /* _Container_base0::_Orphan_all: a base with no iterator list has nothing to orphan. */
-void ut(void *container)
+void OrphanAll(void *container)
 {
     (void)container;
 }

@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using System.Text;
 using System.Threading;
-using d;
+using CrtImplementationDetails;
 using RectPlacement;
 using Xunit;
 
