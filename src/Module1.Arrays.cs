@@ -34,7 +34,7 @@ namespace RectPlacement
         [return: MarshalAs(UnmanagedType.U1)]
         internal static unsafe bool AllocateRectStorage(_Vector_base12* self, uint n)
         {
-            int block = n == 0u ? 0 : (int)AllocateRects((_Vectorbool_iterator_base6*)((byte*)self + 12), n);
+            int block = n == 0u ? 0 : (int)AllocateRects((allocator6*)((byte*)self + 12), n);
             *(int*)self = block;
             *(int*)((byte*)self + 4) = block;
             *(int*)((byte*)self + 8) = block + (int)(n * 24u);
@@ -126,7 +126,7 @@ namespace RectPlacement
             return (CRectPlacement.TPos*)CopyWords(_First, _Last, _Dest);
         }
 
-        internal static unsafe CRectPlacement.TRect* UninitializedCopyRects(CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, CRectPlacement.TRect* _Dest, _Vectorbool_iterator_base6* _Al, CRectPlacement.TRect* value, _Nonscalar_ptr_iterator_tag tag)
+        internal static unsafe CRectPlacement.TRect* UninitializedCopyRects(CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, CRectPlacement.TRect* _Dest, allocator6* _Al, CRectPlacement.TRect* value, _Nonscalar_ptr_iterator_tag tag)
         {
             return (CRectPlacement.TRect*)CopyWords(_First, _Last, _Dest);
         }
@@ -147,17 +147,17 @@ namespace RectPlacement
             return (RectPlacer.TSubRect*)CopyWords(_First, _Last, _Dest);
         }
 
-        internal static unsafe CRectPlacement.TRect* UninitializedCopyRectRange(_Node _First, _Node _Last, CRectPlacement.TRect* _Dest, _Vectorbool_iterator_base6* _Al, _Nonscalar_ptr_iterator_tag tag)
+        internal static unsafe CRectPlacement.TRect* UninitializedCopyRectRange(_Node _First, _Node _Last, CRectPlacement.TRect* _Dest, allocator6* _Al, _Nonscalar_ptr_iterator_tag tag)
         {
             return (CRectPlacement.TRect*)CopyWords(RectIteratorTarget(&_First), RectIteratorTarget(&_Last), _Dest);
         }
 
-        internal static unsafe CRectPlacement.TPos* UninitializedCopyPosRange(_Concurrent_queue_iterator_base12 _First, _Concurrent_queue_iterator_base12 _Last, CRectPlacement.TPos* _Dest, _Allocator_base2* _Al, _Nonscalar_ptr_iterator_tag tag)
+        internal static unsafe CRectPlacement.TPos* UninitializedCopyPosRange(_Pos_const_node _First, _Pos_const_node _Last, CRectPlacement.TPos* _Dest, _Allocator_base2* _Al, _Nonscalar_ptr_iterator_tag tag)
         {
             return (CRectPlacement.TPos*)CopyWords(ConstPosIteratorTarget(&_First), ConstPosIteratorTarget(&_Last), _Dest);
         }
 
-        internal static unsafe CRectPlacement.TRect* UninitializedMoveRects(CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, CRectPlacement.TRect* _Dest, _Vectorbool_iterator_base6* _Al, _Nonscalar_ptr_iterator_tag tag)
+        internal static unsafe CRectPlacement.TRect* UninitializedMoveRects(CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, CRectPlacement.TRect* _Dest, allocator6* _Al, _Nonscalar_ptr_iterator_tag tag)
         {
             return (CRectPlacement.TRect*)CopyWords(_First, _Last, _Dest);
         }

@@ -135,7 +135,7 @@ namespace RectPlacement
             CRectPlacement.TRect* last = (CRectPlacement.TRect*)*(int*)((byte*)self + 4);
             AllocateRectStorage(self, GrowRectCapacity(self, count));
             *(int*)((byte*)self + 4) = (int)MoveRects(self, first, last, (CRectPlacement.TRect*)*(int*)self);
-            DeallocateRects((_Vectorbool_iterator_base6*)((byte*)self + 12), first, 0u);
+            DeallocateRects((allocator6*)((byte*)self + 12), first, 0u);
         }
 
         private static unsafe void ReservePositions(_Vector_base2* self, uint count)

@@ -688,7 +688,7 @@ namespace RectPlacement
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool ConstPosIteratorsDiffer(_Concurrent_queue_iterator_base12* self, _Concurrent_queue_iterator_base12* _Right)
+        internal static unsafe bool ConstPosIteratorsDiffer(_Pos_const_node* self, _Pos_const_node* _Right)
         {
             return *(int*)self != *(int*)_Right;
         }
@@ -746,7 +746,7 @@ namespace RectPlacement
         {
         }
 
-        internal static unsafe _Vec_base_types6* InitRectVal(_Vec_base_types6* self, _Vectorbool_iterator_base6* _Al)
+        internal static unsafe _Vec_base_types6* InitRectVal(_Vec_base_types6* self, allocator6* _Al)
         {
             *(int*)self = 0;
             *(int*)((byte*)self + 4) = 0;
@@ -758,13 +758,13 @@ namespace RectPlacement
         {
         }
 
-        internal static unsafe _Vectorbool_iterator_base6* RectAllocator(_Vectorbool_iterator_base6* self)
+        internal static unsafe allocator6* RectAllocator(allocator6* self)
         {
             return self;
         }
 
         [SpecialName]
-        internal static unsafe _Vectorbool_iterator_base6* RectAllocator(_Vectorbool_iterator_base6* self, _Vectorbool_iterator_base6* other)
+        internal static unsafe allocator6* RectAllocator(allocator6* self, allocator6* other)
         {
             return self;
         }
@@ -896,19 +896,19 @@ namespace RectPlacement
             return (CRectPlacement.TPos*)*(int*)self;
         }
 
-        internal static unsafe _Concurrent_queue_iterator_base12* InitConstPosIterator(_Concurrent_queue_iterator_base12* self)
+        internal static unsafe _Pos_const_node* InitConstPosIterator(_Pos_const_node* self)
         {
             *(int*)self = 0;
             return self;
         }
 
-        internal static unsafe _Concurrent_queue_iterator_base12* NextConstPos(_Concurrent_queue_iterator_base12* self)
+        internal static unsafe _Pos_const_node* NextConstPos(_Pos_const_node* self)
         {
             *(int*)self = *(int*)self + 8;
             return self;
         }
 
-        internal static unsafe int ConstPosDistance(_Concurrent_queue_iterator_base12* self, _Concurrent_queue_iterator_base12* _Right)
+        internal static unsafe int ConstPosDistance(_Pos_const_node* self, _Pos_const_node* _Right)
         {
             // The byte difference is a multiple of 8, so the shift divides exactly. The result is
             // negative when self lies before _Right.
@@ -916,7 +916,7 @@ namespace RectPlacement
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool ConstPosIteratorsEqual(_Concurrent_queue_iterator_base12* self, _Concurrent_queue_iterator_base12* _Right)
+        internal static unsafe bool ConstPosIteratorsEqual(_Pos_const_node* self, _Pos_const_node* _Right)
         {
             return *(int*)self == *(int*)_Right;
         }
@@ -988,7 +988,7 @@ namespace RectPlacement
             return result;
         }
 
-        internal static unsafe void DeallocateRects(_Vectorbool_iterator_base6* self, CRectPlacement.TRect* _Ptr, uint count)
+        internal static unsafe void DeallocateRects(allocator6* self, CRectPlacement.TRect* _Ptr, uint count)
         {
             delete((void*)_Ptr);
         }
@@ -1164,18 +1164,18 @@ namespace RectPlacement
             return self;
         }
 
-        internal static unsafe _Concurrent_queue_iterator_base12* InitConstPosIterator(_Concurrent_queue_iterator_base12* self, CRectPlacement.TPos* _Parg, _Container_base0* _Pvector)
+        internal static unsafe _Pos_const_node* InitConstPosIterator(_Pos_const_node* self, CRectPlacement.TPos* _Parg, _Container_base0* _Pvector)
         {
             *(int*)self = (int)_Parg;
             return self;
         }
 
-        internal static unsafe CRectPlacement.TPos* ConstPosIteratorTarget(_Concurrent_queue_iterator_base12* self)
+        internal static unsafe CRectPlacement.TPos* ConstPosIteratorTarget(_Pos_const_node* self)
         {
             return (CRectPlacement.TPos*)*(int*)self;
         }
 
-        internal static unsafe void CheckConstPosIterators(_Concurrent_queue_iterator_base12* self, _Concurrent_queue_iterator_base12* other)
+        internal static unsafe void CheckConstPosIterators(_Pos_const_node* self, _Pos_const_node* other)
         {
         }
 
@@ -1212,12 +1212,12 @@ namespace RectPlacement
             return *(int*)self != *(int*)_Right;
         }
 
-        internal static unsafe CRectPlacement.TRect* AllocateRects(_Vectorbool_iterator_base6* self, uint _Count)
+        internal static unsafe CRectPlacement.TRect* AllocateRects(allocator6* self, uint _Count)
         {
             return NewRects(_Count, null);
         }
 
-        internal static unsafe uint RectAllocatorMaxSize(_Vectorbool_iterator_base6* self)
+        internal static unsafe uint RectAllocatorMaxSize(allocator6* self)
         {
             return 178956970u;
         }
@@ -1247,7 +1247,7 @@ namespace RectPlacement
             return 107374182u;
         }
 
-        internal static unsafe _Concurrent_queue_iterator_base12* AdvanceConstPos(_Concurrent_queue_iterator_base12* self, int _Off)
+        internal static unsafe _Pos_const_node* AdvanceConstPos(_Pos_const_node* self, int _Off)
         {
             *(int*)self = *(int*)self + (_Off << 3);
             return self;
@@ -1333,10 +1333,10 @@ namespace RectPlacement
         internal static unsafe CRectPlacement.TRect* CopyRects(_Vector_base12* self, CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, CRectPlacement.TRect* _Ptr)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-            return UninitializedCopyRects(_First, _Last, _Ptr, (_Vectorbool_iterator_base6*)((byte*)self + 12), null, tag);
+            return UninitializedCopyRects(_First, _Last, _Ptr, (allocator6*)((byte*)self + 12), null, tag);
         }
 
-        internal static unsafe void DestroyRectValues(CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, _Vectorbool_iterator_base6* _Al)
+        internal static unsafe void DestroyRectValues(CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, allocator6* _Al)
         {
         }
 
@@ -1388,13 +1388,13 @@ namespace RectPlacement
             return (*(int*)self - *(int*)_Right) / 40;
         }
 
-        internal static unsafe _Concurrent_queue_iterator_base12* BeginPositions(_Vector_base2* self, _Concurrent_queue_iterator_base12* result)
+        internal static unsafe _Pos_const_node* BeginPositions(_Vector_base2* self, _Pos_const_node* result)
         {
             *(int*)result = *(int*)self;
             return result;
         }
 
-        internal static unsafe _Concurrent_queue_iterator_base12* EndPositions(_Vector_base2* self, _Concurrent_queue_iterator_base12* result)
+        internal static unsafe _Pos_const_node* EndPositions(_Vector_base2* self, _Pos_const_node* result)
         {
             *(int*)result = *(int*)((byte*)self + 4);
             return result;
@@ -1455,13 +1455,13 @@ namespace RectPlacement
             return default(_Nonscalar_ptr_iterator_tag);
         }
 
-        internal static unsafe CRectPlacement.TRect* UncheckedCopyRects(CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, CRectPlacement.TRect* _Dest, _Vectorbool_iterator_base6* _Al)
+        internal static unsafe CRectPlacement.TRect* UncheckedCopyRects(CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, CRectPlacement.TRect* _Dest, allocator6* _Al)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
             return UninitializedCopyRects(_First, _Last, _Dest, _Al, null, tag);
         }
 
-        internal static unsafe void DestroyRectValues(CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, _Vectorbool_iterator_base6* _Al, _Nonscalar_ptr_iterator_tag tag)
+        internal static unsafe void DestroyRectValues(CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, allocator6* _Al, _Nonscalar_ptr_iterator_tag tag)
         {
         }
 
@@ -1502,10 +1502,10 @@ namespace RectPlacement
         internal static unsafe CRectPlacement.TRect* CopyRectRange(_Vector_base12* self, _Node _First, _Node _Last, CRectPlacement.TRect* _Ptr)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-            return UninitializedCopyRectRange(_First, _Last, _Ptr, (_Vectorbool_iterator_base6*)((byte*)self + 12), tag);
+            return UninitializedCopyRectRange(_First, _Last, _Ptr, (allocator6*)((byte*)self + 12), tag);
         }
 
-        internal static unsafe CRectPlacement.TPos* CopyPosRange(_Vector_base2* self, _Concurrent_queue_iterator_base12 _First, _Concurrent_queue_iterator_base12 _Last, CRectPlacement.TPos* _Ptr)
+        internal static unsafe CRectPlacement.TPos* CopyPosRange(_Vector_base2* self, _Pos_const_node _First, _Pos_const_node _Last, CRectPlacement.TPos* _Ptr)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
             return UninitializedCopyPosRange(_First, _Last, _Ptr, (_Allocator_base2*)((byte*)self + 12), tag);
@@ -1654,7 +1654,7 @@ namespace RectPlacement
             return null;
         }
 
-        internal static unsafe void DestroyRect(_Vectorbool_iterator_base6* _Alval, CRectPlacement.TRect* _Pdest)
+        internal static unsafe void DestroyRect(allocator6* _Alval, CRectPlacement.TRect* _Pdest)
         {
         }
 
@@ -1677,13 +1677,13 @@ namespace RectPlacement
         {
         }
 
-        internal static unsafe CRectPlacement.TRect* UncheckedCopyRectRange(_Node _First, _Node _Last, CRectPlacement.TRect* _Dest, _Vectorbool_iterator_base6* _Al)
+        internal static unsafe CRectPlacement.TRect* UncheckedCopyRectRange(_Node _First, _Node _Last, CRectPlacement.TRect* _Dest, allocator6* _Al)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
             return UninitializedCopyRectRange(_First, _Last, _Dest, _Al, tag);
         }
 
-        internal static unsafe CRectPlacement.TPos* UncheckedCopyPosRange(_Concurrent_queue_iterator_base12 _First, _Concurrent_queue_iterator_base12 _Last, CRectPlacement.TPos* _Dest, _Allocator_base2* _Al)
+        internal static unsafe CRectPlacement.TPos* UncheckedCopyPosRange(_Pos_const_node _First, _Pos_const_node _Last, CRectPlacement.TPos* _Dest, _Allocator_base2* _Al)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
             return UninitializedCopyPosRange(_First, _Last, _Dest, _Al, tag);
@@ -1692,7 +1692,7 @@ namespace RectPlacement
         internal static unsafe CRectPlacement.TRect* MoveRects(_Vector_base12* self, CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, CRectPlacement.TRect* _Ptr)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
-            return UninitializedMoveRects(_First, _Last, _Ptr, (_Vectorbool_iterator_base6*)((byte*)self + 12), tag);
+            return UninitializedMoveRects(_First, _Last, _Ptr, (allocator6*)((byte*)self + 12), tag);
         }
 
         internal static unsafe CRectPlacement.TPos* MovePositions(_Vector_base2* self, CRectPlacement.TPos* _First, CRectPlacement.TPos* _Last, CRectPlacement.TPos* _Ptr)
@@ -1701,7 +1701,7 @@ namespace RectPlacement
             return UninitializedMovePositions(_First, _Last, _Ptr, (_Allocator_base2*)((byte*)self + 12), tag);
         }
 
-        internal static unsafe void DestroyRectAt(_Vectorbool_iterator_base6* self, CRectPlacement.TRect* _Ptr)
+        internal static unsafe void DestroyRectAt(allocator6* self, CRectPlacement.TRect* _Ptr)
         {
         }
 
@@ -1718,7 +1718,7 @@ namespace RectPlacement
         {
         }
 
-        internal static unsafe _Vector_iterator12* MakeSubRectPair(_Vector_iterator12* self, RectPlacer.TSubRect** _Val1, RectPlacer.TSubRect** _Val2)
+        internal static unsafe _SubRect_pair* MakeSubRectPair(_SubRect_pair* self, RectPlacer.TSubRect** _Val1, RectPlacer.TSubRect** _Val2)
         {
             *(int*)self = *(int*)_Val1;
             *(int*)((byte*)self + 4) = *(int*)_Val2;
@@ -1740,12 +1740,12 @@ namespace RectPlacement
             return default(_Nonscalar_ptr_iterator_tag);
         }
 
-        internal static unsafe _Nonscalar_ptr_iterator_tag PosIteratorCategory(_Concurrent_queue_iterator_base12* iterator, CRectPlacement.TPos** pointer)
+        internal static unsafe _Nonscalar_ptr_iterator_tag PosIteratorCategory(_Pos_const_node* iterator, CRectPlacement.TPos** pointer)
         {
             return default(_Nonscalar_ptr_iterator_tag);
         }
 
-        internal static unsafe CRectPlacement.TRect* UncheckedMoveRects(CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, CRectPlacement.TRect* _Dest, _Vectorbool_iterator_base6* _Al)
+        internal static unsafe CRectPlacement.TRect* UncheckedMoveRects(CRectPlacement.TRect* _First, CRectPlacement.TRect* _Last, CRectPlacement.TRect* _Dest, allocator6* _Al)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
             return UninitializedMoveRects(_First, _Last, _Dest, _Al, tag);
@@ -1794,7 +1794,7 @@ namespace RectPlacement
             return _Arg;
         }
 
-        internal static unsafe _Vector_iterator2* MakeSubRectPtrPair(_Vector_iterator2* self, RectPlacer.TSubRect** _Val1, RectPlacer.TSubRect** _Val2)
+        internal static unsafe _SubRect_ptr_pair* MakeSubRectPtrPair(_SubRect_ptr_pair* self, RectPlacer.TSubRect** _Val1, RectPlacer.TSubRect** _Val2)
         {
             *(int*)self = *(int*)_Val1;
             *(int*)((byte*)self + 4) = *(int*)_Val2;

@@ -121,7 +121,7 @@ namespace std
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
-    internal struct _Concurrent_queue_iterator_base12
+    internal struct _Pos_const_node
     {
     }
 
@@ -146,12 +146,12 @@ namespace std
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 8)]
-    internal struct _Vector_iterator2
+    internal struct _SubRect_ptr_pair
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 8)]
-    internal struct _Vector_iterator12
+    internal struct _SubRect_pair
     {
     }
 
@@ -186,7 +186,7 @@ namespace std
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
-    internal struct _Vectorbool_iterator_base6
+    internal struct allocator6
     {
     }
 
