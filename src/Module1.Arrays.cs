@@ -147,7 +147,7 @@ namespace RectPlacement
             return (RectPlacer.TSubRect*)CopyWords(_First, _Last, _Dest);
         }
 
-        internal static unsafe CRectPlacement.TRect* UninitializedCopyRectRange(_Node _First, _Node _Last, CRectPlacement.TRect* _Dest, allocator6* _Al, _Nonscalar_ptr_iterator_tag tag)
+        internal static unsafe CRectPlacement.TRect* UninitializedCopyRectRange(_Rect_node _First, _Rect_node _Last, CRectPlacement.TRect* _Dest, allocator6* _Al, _Nonscalar_ptr_iterator_tag tag)
         {
             return (CRectPlacement.TRect*)CopyWords(RectIteratorTarget(&_First), RectIteratorTarget(&_Last), _Dest);
         }

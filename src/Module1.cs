@@ -537,13 +537,13 @@ namespace RectPlacement
             *(int*)((byte*)self + 8) = 0;
         }
 
-        internal static unsafe _Node* BeginRects(_Vector_base12* self, _Node* result)
+        internal static unsafe _Rect_node* BeginRects(_Vector_base12* self, _Rect_node* result)
         {
             *(int*)result = *(int*)self;
             return result;
         }
 
-        internal static unsafe _Node* EndRects(_Vector_base12* self, _Node* result)
+        internal static unsafe _Rect_node* EndRects(_Vector_base12* self, _Rect_node* result)
         {
             *(int*)result = *(int*)((byte*)self + 4);
             return result;
@@ -580,13 +580,13 @@ namespace RectPlacement
             *(int*)((byte*)self + 8) = 0;
         }
 
-        internal static unsafe _Node_ptr* BeginPositions(_Vector_base2* self, _Node_ptr* result)
+        internal static unsafe _Pos_node* BeginPositions(_Vector_base2* self, _Pos_node* result)
         {
             *(int*)result = *(int*)self;
             return result;
         }
 
-        internal static unsafe _Node_ptr* EndPositions(_Vector_base2* self, _Node_ptr* result)
+        internal static unsafe _Pos_node* EndPositions(_Vector_base2* self, _Pos_node* result)
         {
             *(int*)result = *(int*)((byte*)self + 4);
             return result;
@@ -653,35 +653,35 @@ namespace RectPlacement
             return (uint)((*(int*)((byte*)self + 4) - *(int*)self) / 40);
         }
 
-        internal static unsafe CRectPlacement.TRect* DerefRect(_Node* self)
+        internal static unsafe CRectPlacement.TRect* DerefRect(_Rect_node* self)
         {
             return (CRectPlacement.TRect*)*(int*)self;
         }
 
-        internal static unsafe _Node* NextRect(_Node* self)
+        internal static unsafe _Rect_node* NextRect(_Rect_node* self)
         {
             *(int*)self = *(int*)self + 24;
             return self;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool RectIteratorsDiffer(_Node* self, _Node* _Right)
+        internal static unsafe bool RectIteratorsDiffer(_Rect_node* self, _Rect_node* _Right)
         {
             return *(int*)self != *(int*)_Right;
         }
 
-        internal static unsafe _Node_ptr* InitPosIterator(_Node_ptr* self)
+        internal static unsafe _Pos_node* InitPosIterator(_Pos_node* self)
         {
             *(int*)self = 0;
             return self;
         }
 
-        internal static unsafe CRectPlacement.TPos* DerefPos(_Node_ptr* self)
+        internal static unsafe CRectPlacement.TPos* DerefPos(_Pos_node* self)
         {
             return (CRectPlacement.TPos*)*(int*)self;
         }
 
-        internal static unsafe _Node_ptr* NextPos(_Node_ptr* self)
+        internal static unsafe _Pos_node* NextPos(_Pos_node* self)
         {
             *(int*)self = *(int*)self + 8;
             return self;
@@ -710,13 +710,13 @@ namespace RectPlacement
             return *(int*)self != *(int*)_Right;
         }
 
-        internal static unsafe _Const_node* BeginRects(_Vector_base12* self, _Const_node* result)
+        internal static unsafe _Rect_const_node* BeginRects(_Vector_base12* self, _Rect_const_node* result)
         {
             *(int*)result = *(int*)self;
             return result;
         }
 
-        internal static unsafe _Const_node* EndRects(_Vector_base12* self, _Const_node* result)
+        internal static unsafe _Rect_const_node* EndRects(_Vector_base12* self, _Rect_const_node* result)
         {
             *(int*)result = *(int*)((byte*)self + 4);
             return result;
@@ -868,30 +868,30 @@ namespace RectPlacement
             return self;
         }
 
-        internal static unsafe _Node* InitRectIterator(_Node* self, CRectPlacement.TRect* _Parg, _Container_base0* _Pvector)
+        internal static unsafe _Rect_node* InitRectIterator(_Rect_node* self, CRectPlacement.TRect* _Parg, _Container_base0* _Pvector)
         {
             *(int*)self = (int)_Parg;
             return self;
         }
 
-        internal static unsafe CRectPlacement.TRect* RectIteratorTarget(_Node* self)
+        internal static unsafe CRectPlacement.TRect* RectIteratorTarget(_Rect_node* self)
         {
             return (CRectPlacement.TRect*)*(int*)self;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool RectIteratorsEqual(_Node* self, _Node* _Right)
+        internal static unsafe bool RectIteratorsEqual(_Rect_node* self, _Rect_node* _Right)
         {
             return *(int*)self == *(int*)_Right;
         }
 
-        internal static unsafe _Node_ptr* InitPosIterator(_Node_ptr* self, CRectPlacement.TPos* _Parg, _Container_base0* _Pvector)
+        internal static unsafe _Pos_node* InitPosIterator(_Pos_node* self, CRectPlacement.TPos* _Parg, _Container_base0* _Pvector)
         {
             *(int*)self = (int)_Parg;
             return self;
         }
 
-        internal static unsafe CRectPlacement.TPos* PosIteratorTarget(_Node_ptr* self)
+        internal static unsafe CRectPlacement.TPos* PosIteratorTarget(_Pos_node* self)
         {
             return (CRectPlacement.TPos*)*(int*)self;
         }
@@ -1150,7 +1150,7 @@ namespace RectPlacement
             delete((void*)_Ptr);
         }
 
-        internal static unsafe void CheckRectIterators(_Node* self, _Node* other)
+        internal static unsafe void CheckRectIterators(_Rect_node* self, _Rect_node* other)
         {
         }
 
@@ -1158,7 +1158,7 @@ namespace RectPlacement
         /// _Off &lt;&lt; 3 scales the element count to bytes, so 3 advances 24 bytes. A negative
         /// _Off moves backwards.
         /// </summary>
-        internal static unsafe _Node_ptr* AdvancePos(_Node_ptr* self, int _Off)
+        internal static unsafe _Pos_node* AdvancePos(_Pos_node* self, int _Off)
         {
             *(int*)self = *(int*)self + (_Off << 3);
             return self;
@@ -1194,7 +1194,7 @@ namespace RectPlacement
         {
         }
 
-        internal static unsafe _Const_node* InitConstRectIterator(_Const_node* self, CRectPlacement.TRect* _Parg, _Container_base0* _Pvector)
+        internal static unsafe _Rect_const_node* InitConstRectIterator(_Rect_const_node* self, CRectPlacement.TRect* _Parg, _Container_base0* _Pvector)
         {
             *(int*)self = (int)_Parg;
             return self;
@@ -1499,7 +1499,7 @@ namespace RectPlacement
         {
         }
 
-        internal static unsafe CRectPlacement.TRect* CopyRectRange(_Vector_base12* self, _Node _First, _Node _Last, CRectPlacement.TRect* _Ptr)
+        internal static unsafe CRectPlacement.TRect* CopyRectRange(_Vector_base12* self, _Rect_node _First, _Rect_node _Last, CRectPlacement.TRect* _Ptr)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
             return UninitializedCopyRectRange(_First, _Last, _Ptr, (allocator6*)((byte*)self + 12), tag);
@@ -1677,7 +1677,7 @@ namespace RectPlacement
         {
         }
 
-        internal static unsafe CRectPlacement.TRect* UncheckedCopyRectRange(_Node _First, _Node _Last, CRectPlacement.TRect* _Dest, allocator6* _Al)
+        internal static unsafe CRectPlacement.TRect* UncheckedCopyRectRange(_Rect_node _First, _Rect_node _Last, CRectPlacement.TRect* _Dest, allocator6* _Al)
         {
             _Nonscalar_ptr_iterator_tag tag = default(_Nonscalar_ptr_iterator_tag);
             return UninitializedCopyRectRange(_First, _Last, _Dest, _Al, tag);
@@ -1735,7 +1735,7 @@ namespace RectPlacement
             return null;
         }
 
-        internal static unsafe _Nonscalar_ptr_iterator_tag RectIteratorCategory(_Node* iterator, CRectPlacement.TRect** pointer)
+        internal static unsafe _Nonscalar_ptr_iterator_tag RectIteratorCategory(_Rect_node* iterator, CRectPlacement.TRect** pointer)
         {
             return default(_Nonscalar_ptr_iterator_tag);
         }

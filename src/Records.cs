@@ -106,17 +106,17 @@ namespace std
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
-    internal struct _Node
+    internal struct _Rect_node
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
-    internal struct _Const_node
+    internal struct _Rect_const_node
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
-    internal struct _Node_ptr
+    internal struct _Pos_node
     {
     }
 
